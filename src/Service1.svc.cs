@@ -8,6 +8,7 @@ using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using System.Web;
 using System.Net.Security;
+using System.Configuration;
 
 namespace PaymentStatus
 {
@@ -27,13 +28,13 @@ namespace PaymentStatus
 
             // The escaped proposal or policy number is appended directly after the trailing "=",
             // so each base URL must end with its query parameter name.
-            string baseEndPoint_stampingPolicySearch1 = "http://203.0.113.18:8053/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?proposalNumber=";
-            string baseEndPoint_stampingPolicySearch2 = "http://203.0.113.18:8053/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?policyNumber=";
+            string baseEndPoint_stampingPolicySearch1 = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?proposalNumber=";
+            string baseEndPoint_stampingPolicySearch2 = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?policyNumber=";
 
 
            // Renewal lookup: returns renewed quotes, whose first entry supplies the child policy
            // or proposal number for a second getEntity call.
-           string baseEndPoint_getRenewalProposalDetails = "http://203.0.113.18:8053/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getRenewalProposalDetails?policyNumber=";
+           string baseEndPoint_getRenewalProposalDetails = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getRenewalProposalDetails?policyNumber=";
             
 
             string cmd_text = string.Empty;
@@ -72,7 +73,7 @@ namespace PaymentStatus
             try
             {
                 sqlparams.Clear();
-                sqlparams.Add("@RequestUri", System.Web.HttpContext.Current.Request.Url.ToString());
+                sqlparams.Add("@RequestUri", OperationContext.Current.IncomingMessageHeaders.To.ToString());
                 sqlparams.Add("@RequestMessage", new JavaScriptSerializer().Serialize(request));
                 // The returned id ties this inbound log row to the SP_UpdateLogs call made on
                 // every exit path.
