@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Web.Script.Serialization;
 using MySqlConnector;
-using PaymentStatus;
 using Xunit;
 
 namespace PaymentStatus.Tests
