@@ -90,7 +90,7 @@ case "${1:-}" in
     test)
         start
         status=0
-        dotnet test tests/PaymentStatus.Tests/PaymentStatus.Tests.csproj || status=$?
+        dotnet test --no-build tests/PaymentStatus.Tests/PaymentStatus.Tests.csproj || status=$?
         stop
         exit $status
         ;;
