@@ -69,7 +69,7 @@ http {
 }
 CONF
     nginx -c "$RUN/nginx.conf"
-    wait_for "curl -sf -X POST -H 'Content-Type: application/json' -d '{}' $URL"
+    wait_for "curl -sf http://127.0.0.1:8080/Service1.svc"
     echo "Service up: $URL"
 }
 
