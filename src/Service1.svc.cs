@@ -68,8 +68,9 @@ namespace PaymentStatus
             CollectionDetail collectionDetailsObj = new CollectionDetail();
             List<CollectionDetail> result2 = new List<CollectionDetail>();
 
-            // Any exception is swallowed in the catch, so the caller receives whatever flagRes
-            // holds at that moment, possibly with all fields null.
+            // Any exception ends in the catch, which answers 501 with the exception's message and
+            // writes that answer to the inbound log row.
+            int id = 0;
             try
             {
                 sqlparams.Clear();
@@ -77,7 +78,7 @@ namespace PaymentStatus
                 sqlparams.Add("@RequestMessage", new JavaScriptSerializer().Serialize(request));
                 // The returned id ties this inbound log row to the SP_UpdateLogs call made on
                 // every exit path.
-                int id = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", sqlparams);
+                id = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", sqlparams);
 
                 // Blank or whitespace-only numbers are rejected before any outbound call;
                 // inputNumber is echoed back as "" here, unlike the later validation paths.
@@ -106,10 +107,10 @@ namespace PaymentStatus
                 }
 
                 // businessType and inputType are compared trimmed and case-insensitively, so " nb
-                // " matches "NB". A null value throws in ToString and ends in the catch.
-                if (request.businessType.ToString().Trim().Equals("NB", StringComparison.OrdinalIgnoreCase))
+                // " matches "NB". A null value reads as "" and is answered as invalid.
+                if ((request.businessType ?? "").Trim().Equals("NB", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (request.inputType.ToString().Trim().Equals("Q", StringComparison.OrdinalIgnoreCase))
+                    if ((request.inputType ?? "").Trim().Equals("Q", StringComparison.OrdinalIgnoreCase))
                     {
                         // The escaped number goes into the real call, while the log row below
                         // records the unescaped form.
@@ -131,7 +132,7 @@ namespace PaymentStatus
                         sqlparams.Add("@ResMessage", response1.ToString());
                         dal.execute_sprc("SP_UpdateLogs", sqlparams);
                     }
-                    else if (request.inputType.ToString().Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
+                    else if ((request.inputType ?? "").Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
                     {
                         string api_url = baseEndPoint_stampingPolicySearch2 + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
 
@@ -200,10 +201,10 @@ namespace PaymentStatus
                     {
                         responseObject = JsonConvert.DeserializeObject<GetEntity_Resp>(response1);
 
-                        // When messages is present, its first entry's text wins over
-                        // responseMessage. An empty, non-null list throws at index 0.
+                        // When messages holds an entry, the first entry's text wins over
+                        // responseMessage.
                         Objs = responseObject.response.messages;
-                        if (Objs != null)
+                        if (Objs != null && Objs.Count > 0)
                         {
                             firstObj = Objs[0];
                             messageDescription = firstObj.messageDescription;
@@ -243,10 +244,10 @@ namespace PaymentStatus
                             result = responseObject.entityDetail;
                             result1 = result.entityDetails;
                             result2 = result1.collectionDetail;
-                            // A missing collectionDetail on a 200 response means the premium is
-                            // not yet collected, so isPaymentDone is "NO" with no collection
-                            // fields.
-                            if(result2==null)
+                            // A missing or empty collectionDetail on a 200 response means the
+                            // premium is not yet collected, so isPaymentDone is "NO" with no
+                            // collection fields.
+                            if(result2==null || result2.Count==0)
                             {
                                 flagRes.isPaymentDone = "NO";
                                 flagRes.inputNumber = request.inputNumber;
@@ -302,10 +303,10 @@ namespace PaymentStatus
                     }
 
                 }
-                else if (request.businessType.ToString().Trim().Equals("RN", StringComparison.OrdinalIgnoreCase))
+                else if ((request.businessType ?? "").Trim().Equals("RN", StringComparison.OrdinalIgnoreCase))
                 {
                     // Renewals accept only inputType P, the expiring policy number.
-                    if (request.inputType.ToString().Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
+                    if ((request.inputType ?? "").Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
                     {
                         string api_url = baseEndPoint_getRenewalProposalDetails + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
                         callRequest.callApiGet(api_url, ref response2);
@@ -369,9 +370,7 @@ namespace PaymentStatus
                     {
                         ResObj_renewalDetails = JsonConvert.DeserializeObject<GetRenewalProposalDetails_Resp>(response2);
 
-                        // If renewedQuotes is null instead of empty, Count throws and the catch
-                        // returns an unfilled response.
-                        if (ResObj_renewalDetails.renewedQuotes.Count == 0)
+                        if (ResObj_renewalDetails.renewedQuotes == null || ResObj_renewalDetails.renewedQuotes.Count == 0)
                         {
                             flagRes.isPaymentDone = "NO";
                             flagRes.inputNumber = request.inputNumber;
@@ -463,7 +462,7 @@ namespace PaymentStatus
                             responseObject = JsonConvert.DeserializeObject<GetEntity_Resp>(response1);
 
                             Objs = responseObject.response.messages;
-                            if (Objs != null)
+                            if (Objs != null && Objs.Count > 0)
                             {
                                 firstObj = Objs[0];
                                 messageDescription = firstObj.messageDescription;
@@ -504,7 +503,7 @@ namespace PaymentStatus
                                 result1 = result.entityDetails;
                                 result2 = result1.collectionDetail;
 
-                                if(result2==null)
+                                if(result2==null || result2.Count==0)
                                 {
                                     flagRes.isPaymentDone = "NO";
                                     flagRes.inputNumber = request.inputNumber;
@@ -583,9 +582,32 @@ namespace PaymentStatus
             }
             catch (Exception ex)
             {
-                // The message is captured but never logged or returned, and the inbound log row is
-                // left without a response.
                 string ErrMsgObj = ex.Message.ToString();
+                flagRes.isPaymentDone = "";
+                flagRes.inputNumber = request?.inputNumber;
+                flagRes.collectionMode = "";
+                flagRes.transactionReferenceNumber = "";
+                flagRes.instrumentNumber = "";
+                flagRes.collectionDate = "";
+                flagRes.collectionAmount = "";
+                flagRes.collectionSource = "";
+                flagRes.instrumentAmount = "";
+                flagRes.receiptNumber = "";
+                flagRes.premiumToCollect = "";
+                flagRes.responseCode = "501";
+                flagRes.messageDescription = ErrMsgObj;
+
+                // The log database may itself be the failure; the answer is returned either way.
+                try
+                {
+                    sqlparams.Clear();
+                    sqlparams.Add("@Id", id);
+                    sqlparams.Add("@ResMessage", new JavaScriptSerializer().Serialize(flagRes));
+                    dal.execute_sprc("SP_UpdateLogs", sqlparams);
+                }
+                catch (Exception)
+                {
+                }
             }
             return new JavaScriptSerializer().Serialize(flagRes);
 

@@ -83,6 +83,16 @@ namespace PaymentStatus.Tests
         }
 
         [Fact]
+        public void NB_malformed_core_answer_is_501_with_the_error()
+        {
+            Flag_Res res = post("NB", "P", "PO5001");
+
+            Assert.Equal("", res.isPaymentDone);
+            Assert.Equal("501", res.responseCode);
+            Assert.Contains("collectionDetail", res.messageDescription);
+        }
+
+        [Fact]
         public void RN_renewed_policy_answers_YES_with_child_collection_detail()
         {
             Flag_Res res = post("RN", "P", "PO3001");
