@@ -24,10 +24,6 @@ namespace PaymentStatus
         public string messageDescription { get; set; }
     }
 
-    public class Response1
-    {
-    }
-
     public class EntityDetail
     {
         public EntityDetails entityDetails { get; set; }

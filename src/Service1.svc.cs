@@ -37,8 +37,6 @@ namespace PaymentStatus
            string baseEndPoint_getRenewalProposalDetails = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getRenewalProposalDetails?policyNumber=";
             
 
-            string cmd_text = string.Empty;
-            string response = string.Empty;
             // response1 holds getEntity output and is reused by both the NB and RN branches;
             // response2 holds only the renewal-details output.
             string response1 = string.Empty;
@@ -59,10 +57,8 @@ namespace PaymentStatus
             List<RenewedQuote> RenewedQuotes = new List<RenewedQuote>();
 
             GetEntity_Resp responseObject = new GetEntity_Resp();
-            Response respObj = new Response();
             List<Message> Objs = new List<Message>();
             Message firstObj = new Message();
-            Response1 respObj1 = new Response1();
             EntityDetail result = new EntityDetail();
             EntityDetails result1 = new EntityDetails();
             CollectionDetail collectionDetailsObj = new CollectionDetail();
