@@ -28,8 +28,8 @@ namespace PaymentStatus
 
             // The escaped proposal or policy number is appended directly after the trailing "=",
             // so each base URL must end with its query parameter name.
-            string baseEndPoint_stampingPolicySearch1 = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?proposalNumber=";
-            string baseEndPoint_stampingPolicySearch2 = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?policyNumber=";
+            string baseEndPoint_getEntityByProposal = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?proposalNumber=";
+            string baseEndPoint_getEntityByPolicy = ConfigurationManager.AppSettings["baseEndPoint"] + "/BaNCSServicesHL/api/UnderwritingServices/HealthMember/13.0/getEntity?policyNumber=";
 
 
            // Renewal lookup: returns renewed quotes, whose first entry supplies the child policy
@@ -110,14 +110,14 @@ namespace PaymentStatus
                     {
                         // The escaped number goes into the real call, while the log row below
                         // records the unescaped form.
-                        string api_url = baseEndPoint_stampingPolicySearch1 + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
+                        string api_url = baseEndPoint_getEntityByProposal + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
 
                         // response1 is passed by ref and stays "" if callApiGet does not assign
                         // it, which the empty-response check below catches.
                         callRequest.callApiGet(api_url, ref response1);
 
                         sqlparams.Clear();
-                        sqlparams.Add("@RequestUri", baseEndPoint_stampingPolicySearch1 + request.inputNumber.ToString().Trim());
+                        sqlparams.Add("@RequestUri", baseEndPoint_getEntityByProposal + request.inputNumber.ToString().Trim());
                         sqlparams.Add("@RequestMessage", responsePost);
                         // Each outbound call gets its own log row (id1, id2, ...), separate from
                         // the inbound row id.
@@ -130,12 +130,12 @@ namespace PaymentStatus
                     }
                     else if ((request.inputType ?? "").Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
                     {
-                        string api_url = baseEndPoint_stampingPolicySearch2 + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
+                        string api_url = baseEndPoint_getEntityByPolicy + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
 
                         callRequest.callApiGet(api_url, ref response1);
 
                         sqlparams.Clear();
-                        sqlparams.Add("@RequestUri", baseEndPoint_stampingPolicySearch2 + request.inputNumber.ToString().Trim());
+                        sqlparams.Add("@RequestUri", baseEndPoint_getEntityByPolicy + request.inputNumber.ToString().Trim());
                         sqlparams.Add("@RequestMessage", responsePost);
                         int id2 = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", sqlparams);
 
@@ -401,7 +401,7 @@ namespace PaymentStatus
                         {
                             //Policy
 
-                            string api_url = baseEndPoint_stampingPolicySearch2 + Uri.EscapeDataString(renewedQuoteObj.childPolicyNumber.ToString().Trim());
+                            string api_url = baseEndPoint_getEntityByPolicy + Uri.EscapeDataString(renewedQuoteObj.childPolicyNumber.ToString().Trim());
                             callRequest.callApiGet(api_url, ref response1);
                             sqlparams.Clear();
                             sqlparams.Add("@RequestUri", api_url);
@@ -418,7 +418,7 @@ namespace PaymentStatus
                         {
                             //Proposal
 
-                            string api_url = baseEndPoint_stampingPolicySearch1 + Uri.EscapeDataString(renewedQuoteObj.childProposalNumber.ToString().Trim());
+                            string api_url = baseEndPoint_getEntityByProposal + Uri.EscapeDataString(renewedQuoteObj.childProposalNumber.ToString().Trim());
                             callRequest.callApiGet(api_url, ref response1);
                             sqlparams.Clear();
                             sqlparams.Add("@RequestUri", api_url);
