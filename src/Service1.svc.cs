@@ -110,14 +110,14 @@ namespace PaymentStatus
                     {
                         // The escaped number goes into the real call, while the log row below
                         // records the unescaped form.
-                        string api_url = baseEndPoint_getEntityByProposal + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
+                        string api_url = baseEndPoint_getEntityByProposal + Uri.EscapeDataString(request.inputNumber.Trim());
 
                         // response1 is passed by ref and stays "" if callApiGet does not assign
                         // it, which the empty-response check below catches.
                         callRequest.callApiGet(api_url, ref response1);
 
                         sqlparams.Clear();
-                        sqlparams.Add("@RequestUri", baseEndPoint_getEntityByProposal + request.inputNumber.ToString().Trim());
+                        sqlparams.Add("@RequestUri", baseEndPoint_getEntityByProposal + request.inputNumber.Trim());
                         sqlparams.Add("@RequestMessage", responsePost);
                         // Each outbound call gets its own log row (id1, id2, ...), separate from
                         // the inbound row id.
@@ -125,23 +125,23 @@ namespace PaymentStatus
 
                         sqlparams.Clear();
                         sqlparams.Add("@Id", id1);
-                        sqlparams.Add("@ResMessage", response1.ToString());
+                        sqlparams.Add("@ResMessage", response1);
                         dal.execute_sprc("SP_UpdateLogs", sqlparams);
                     }
                     else if ((request.inputType ?? "").Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
                     {
-                        string api_url = baseEndPoint_getEntityByPolicy + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
+                        string api_url = baseEndPoint_getEntityByPolicy + Uri.EscapeDataString(request.inputNumber.Trim());
 
                         callRequest.callApiGet(api_url, ref response1);
 
                         sqlparams.Clear();
-                        sqlparams.Add("@RequestUri", baseEndPoint_getEntityByPolicy + request.inputNumber.ToString().Trim());
+                        sqlparams.Add("@RequestUri", baseEndPoint_getEntityByPolicy + request.inputNumber.Trim());
                         sqlparams.Add("@RequestMessage", responsePost);
                         int id2 = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", sqlparams);
 
                         sqlparams.Clear();
                         sqlparams.Add("@Id", id2);
-                        sqlparams.Add("@ResMessage", response1.ToString());
+                        sqlparams.Add("@ResMessage", response1);
                         dal.execute_sprc("SP_UpdateLogs", sqlparams);
                     }
                     else
@@ -225,7 +225,7 @@ namespace PaymentStatus
                             flagRes.instrumentAmount = "";
                             flagRes.receiptNumber = "";
                             flagRes.premiumToCollect = "";
-                            flagRes.responseCode = responseObject.response.responseCode.ToString();
+                            flagRes.responseCode = responseObject.response.responseCode;
                             flagRes.messageDescription = messageDescription;
 
                             sqlparams.Clear();
@@ -256,7 +256,7 @@ namespace PaymentStatus
                                 flagRes.instrumentAmount = "";
                                 flagRes.receiptNumber = "";
                                 flagRes.premiumToCollect = "";
-                                flagRes.responseCode = responseObject.response.responseCode.ToString();
+                                flagRes.responseCode = responseObject.response.responseCode;
                                 flagRes.messageDescription = messageDescription;
 
                                 sqlparams.Clear();
@@ -283,7 +283,7 @@ namespace PaymentStatus
                                 flagRes.instrumentAmount = collectionDetailsObj.instrumentAmount;
                                 flagRes.receiptNumber = collectionDetailsObj.receiptNumber;
                                 flagRes.premiumToCollect = collectionDetailsObj.premiumToCollect;
-                                flagRes.responseCode = responseObject.response.responseCode.ToString();
+                                flagRes.responseCode = responseObject.response.responseCode;
                                 flagRes.messageDescription = messageDescription;
 
                                 sqlparams.Clear();
@@ -304,16 +304,16 @@ namespace PaymentStatus
                     // Renewals accept only inputType P, the expiring policy number.
                     if ((request.inputType ?? "").Trim().Equals("P", StringComparison.OrdinalIgnoreCase))
                     {
-                        string api_url = baseEndPoint_getRenewalProposalDetails + Uri.EscapeDataString(request.inputNumber.ToString().Trim());
+                        string api_url = baseEndPoint_getRenewalProposalDetails + Uri.EscapeDataString(request.inputNumber.Trim());
                         callRequest.callApiGet(api_url, ref response2);
                         sqlparams.Clear();
-                        sqlparams.Add("@RequestUri", baseEndPoint_getRenewalProposalDetails + request.inputNumber.ToString().Trim());
+                        sqlparams.Add("@RequestUri", baseEndPoint_getRenewalProposalDetails + request.inputNumber.Trim());
                         sqlparams.Add("@RequestMessage", responsePost);
                         int id3 = dal.execute_sprc_with_return("sp_TPA_InsertServiceLog", sqlparams);
 
                         sqlparams.Clear();
                         sqlparams.Add("@Id", id3);
-                        sqlparams.Add("@ResMessage", response2.ToString());
+                        sqlparams.Add("@ResMessage", response2);
                         dal.execute_sprc("SP_UpdateLogs", sqlparams);
                     }
                     else
@@ -401,7 +401,7 @@ namespace PaymentStatus
                         {
                             //Policy
 
-                            string api_url = baseEndPoint_getEntityByPolicy + Uri.EscapeDataString(renewedQuoteObj.childPolicyNumber.ToString().Trim());
+                            string api_url = baseEndPoint_getEntityByPolicy + Uri.EscapeDataString(renewedQuoteObj.childPolicyNumber.Trim());
                             callRequest.callApiGet(api_url, ref response1);
                             sqlparams.Clear();
                             sqlparams.Add("@RequestUri", api_url);
@@ -418,7 +418,7 @@ namespace PaymentStatus
                         {
                             //Proposal
 
-                            string api_url = baseEndPoint_getEntityByProposal + Uri.EscapeDataString(renewedQuoteObj.childProposalNumber.ToString().Trim());
+                            string api_url = baseEndPoint_getEntityByProposal + Uri.EscapeDataString(renewedQuoteObj.childProposalNumber.Trim());
                             callRequest.callApiGet(api_url, ref response1);
                             sqlparams.Clear();
                             sqlparams.Add("@RequestUri", api_url);
@@ -483,7 +483,7 @@ namespace PaymentStatus
                                 flagRes.instrumentAmount = "";
                                 flagRes.receiptNumber = "";
                                 flagRes.premiumToCollect = "";
-                                flagRes.responseCode = responseObject.response.responseCode.ToString();
+                                flagRes.responseCode = responseObject.response.responseCode;
                                 flagRes.messageDescription = messageDescription;
 
                                 sqlparams.Clear();
@@ -512,7 +512,7 @@ namespace PaymentStatus
                                     flagRes.instrumentAmount = "";
                                     flagRes.receiptNumber = "";
                                     flagRes.premiumToCollect = "";
-                                    flagRes.responseCode = responseObject.response.responseCode.ToString();
+                                    flagRes.responseCode = responseObject.response.responseCode;
                                     flagRes.messageDescription = messageDescription;
 
                                     sqlparams.Clear();
@@ -537,7 +537,7 @@ namespace PaymentStatus
                                     flagRes.instrumentAmount = collectionDetailsObj.instrumentAmount;
                                     flagRes.receiptNumber = collectionDetailsObj.receiptNumber;
                                     flagRes.premiumToCollect = collectionDetailsObj.premiumToCollect;
-                                    flagRes.responseCode = responseObject.response.responseCode.ToString();
+                                    flagRes.responseCode = responseObject.response.responseCode;
                                     flagRes.messageDescription = messageDescription;
 
                                     sqlparams.Clear();
@@ -578,7 +578,6 @@ namespace PaymentStatus
             }
             catch (Exception ex)
             {
-                string ErrMsgObj = ex.Message.ToString();
                 flagRes.isPaymentDone = "";
                 flagRes.inputNumber = request?.inputNumber;
                 flagRes.collectionMode = "";
@@ -591,7 +590,7 @@ namespace PaymentStatus
                 flagRes.receiptNumber = "";
                 flagRes.premiumToCollect = "";
                 flagRes.responseCode = "501";
-                flagRes.messageDescription = ErrMsgObj;
+                flagRes.messageDescription = ex.Message;
 
                 // The log database may itself be the failure; the answer is returned either way.
                 try
